@@ -1,0 +1,33 @@
+using System;
+using System.Linq;
+using Verse;
+using RimWorld;
+using Verse.AI;
+
+namespace MedTimes
+{
+    /// <summary>
+    /// Half the time fires a random storyteller incident instead of easing memories.
+    /// </summary>
+    public class JobDriver_ViewIdolRNG : JobDriver_ViewIdol
+    {
+        protected override void DoFinishAction()
+        {
+            if (Rand.Value < 0.5)
+            {
+                var allowedIncidents = Find.Storyteller.MakeIncidentsForInterval().ToList();
+                if (allowedIncidents.Count > 0)
+                {
+                    // Range's upper bound is inclusive, so any index from 0 to Count - 1 can be
+                    // chosen.
+                    int num = Rand.Range(0, allowedIncidents.Count() - 1);
+                    Find.Storyteller.TryFire(allowedIncidents.ElementAt(num));
+                }
+            }
+            else
+            {
+                base.DoFinishAction();
+            }
+        }
+    }
+}
