@@ -1,6 +1,5 @@
 using RimWorld;
 using Verse.AI;
-using Verse.AI.Group;
 using Verse;
 using UnityEngine;
 
