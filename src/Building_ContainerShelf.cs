@@ -49,6 +49,19 @@ namespace MedTimes
             }
         }
 
+        public override void SpawnSetup(Map map, bool respawningAfterLoad)
+        {
+            base.SpawnSetup(map, respawningAfterLoad);
+            // Hauling brings things only to registered haul destinations.
+            map.haulDestinationManager.AddHaulDestination(this);
+        }
+
+        public override void DeSpawn(DestroyMode mode = DestroyMode.Vanish)
+        {
+            Map.haulDestinationManager.RemoveHaulDestination(this);
+            base.DeSpawn(mode);
+        }
+
         public override void PostMake()
         {
             base.PostMake();
