@@ -64,21 +64,22 @@ namespace MedTimes
             });
             read.AddFinishAction(delegate
             {
-                // Resets the timer only after TicksToDestroyScroll ticks have passed, but the wear
-                // roll below runs on every finish either way.
+                // A note wears at most once per TicksToDestroyScroll ticks.
                 if (LastExaustTick + ResourceBank.Numbers.TicksToDestroyScroll < Find.TickManager.TicksGame)
-                    LastExaustTick = Find.TickManager.TicksGame;
-                if(Rand.Value < ResourceBank.Numbers.ChanceToDestroyScroll)
                 {
-                    Thing uses = job.GetTarget(TargetIndex.A).Thing;
-                    // The last note in a stack is destroyed and the job ended at once; a larger
-                    // stack just loses one.
-                    if (uses.stackCount == 1)
+                    LastExaustTick = Find.TickManager.TicksGame;
+                    if(Rand.Value < ResourceBank.Numbers.ChanceToDestroyScroll)
                     {
-                        uses.Destroy();
-                        pawn.jobs.EndCurrentJob(JobCondition.InterruptForced);
+                        Thing uses = job.GetTarget(ReadItemIndex).Thing;
+                        // The last note in a stack is destroyed and the job ended at once; a larger
+                        // stack just loses one.
+                        if (uses.stackCount == 1)
+                        {
+                            uses.Destroy();
+                            pawn.jobs.EndCurrentJob(JobCondition.InterruptForced);
+                        }
+                        else uses.stackCount--;
                     }
-                    else uses.stackCount--;
                 }
             });
             return read;

@@ -38,9 +38,8 @@ namespace MedTimes
 
         protected SkillDef GetScrollSkill()
         {
-            // Skill comes from ReadSource rather than ReadItem, so the source's def must carry
-            // CompProperties_Book.
-            return this.ReadSource.def.GetCompProperties<CompProperties_Book>().Skill;
+            // The skill is the one named on the note being read, as for skill books.
+            return this.ReadItem.def.GetCompProperties<CompProperties_Book>().Skill;
         }
 
         protected override Toil GetReadToil(int duration)
@@ -69,21 +68,22 @@ namespace MedTimes
             });
             read.AddFinishAction(delegate
             {
-                // Resets the timer only after TicksToDestroyScroll ticks have passed; the wear
-                // roll below does not depend on it.
+                // A note wears at most once per TicksToDestroyScroll ticks.
                 if (LastExaustTick + ResourceBank.Numbers.TicksToDestroyScroll < Find.TickManager.TicksGame)
-                    LastExaustTick = Find.TickManager.TicksGame;
-                if(Rand.Value < ResourceBank.Numbers.ChanceToDestroyScroll)
                 {
-                    Thing uses = job.GetTarget(TargetIndex.A).Thing;
-                    // Destroying the last note ends the job forced, so no later toil touches the
-                    // destroyed thing.
-                    if (uses.stackCount == 1)
+                    LastExaustTick = Find.TickManager.TicksGame;
+                    if(Rand.Value < ResourceBank.Numbers.ChanceToDestroyScroll)
                     {
-                        uses.Destroy();
-                        pawn.jobs.EndCurrentJob(JobCondition.InterruptForced);
+                        Thing uses = job.GetTarget(ReadItemIndex).Thing;
+                        // Destroying the last note ends the job forced, so no later toil touches the
+                        // destroyed thing.
+                        if (uses.stackCount == 1)
+                        {
+                            uses.Destroy();
+                            pawn.jobs.EndCurrentJob(JobCondition.InterruptForced);
+                        }
+                        else uses.stackCount--;
                     }
-                    else uses.stackCount--;
                 }
             });
             return read;
