@@ -18,9 +18,9 @@ namespace MedTimes
                 var allowedIncidents = Find.Storyteller.MakeIncidentsForInterval().ToList();
                 if (allowedIncidents.Count > 0)
                 {
-                    // Range's upper bound is inclusive, so any index from 0 to Count - 1 can be
+                    // Range's upper bound is exclusive, so any index from 0 to Count - 1 can be
                     // chosen.
-                    int num = Rand.Range(0, allowedIncidents.Count() - 1);
+                    int num = Rand.Range(0, allowedIncidents.Count());
                     Find.Storyteller.TryFire(allowedIncidents.ElementAt(num));
                 }
             }
