@@ -36,7 +36,7 @@ namespace Verse
 
 	public class ThingDef : Def
 	{
-		public Type thingClass = typeof(ThingWithComps);
+		public Type thingClass;
 		public ThingCategory category;
 		public List<CompProperties> comps = new List<CompProperties>();
 		public BuildingProperties building;

@@ -127,7 +127,7 @@ namespace Verse
 	{
 		public static Thing MakeThing(ThingDef def, ThingDef stuff = null)
 		{
-			var thing = (Thing)Activator.CreateInstance(def.thingClass);
+			var thing = (Thing)Activator.CreateInstance(def.thingClass ?? (def.category == ThingCategory.Building ? typeof(Building) : typeof(ThingWithComps)));
 			thing.def = def;
 			thing.PostMake();
 			return thing;
