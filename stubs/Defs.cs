@@ -17,7 +17,6 @@ namespace Verse
 	public static class DefDatabase<T> where T : Def
 	{
 		public static IEnumerable<T> AllDefs => PlayDataLoader.defs.OfType<T>();
-		public static List<T> AllDefsListForReading => AllDefs.ToList();
 		public static T GetNamedSilentFail(string defName) => AllDefs.FirstOrDefault(d => d.defName == defName);
 		public static T GetNamed(string defName)
 		{

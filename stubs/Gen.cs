@@ -12,7 +12,6 @@ namespace Verse
 		public static float Value => (float)random.NextDouble();
 		/// <summary>From min up to, not including, max.</summary>
 		public static int Range(int min, int max) => max <= min ? min : min + random.Next(max - min);
-		public static float Range(float min, float max) => min + Value * (max - min);
 	}
 
 	public static class GenCollection

@@ -193,8 +193,8 @@ namespace Verse.AI
 		public Pawn_JobTracker(Pawn pawn) { this.pawn = pawn; }
 
 		/// <summary>Ends the current job, then reserves, starts and runs the new one up to its first waiting toil.</summary>
-		public void StartJob(Job newJob, JobCondition lastJobEndCondition = JobCondition.None, ThinkNode jobGiver = null, bool resumeCurJobAfterwards = false,
-			bool cancelBusyStances = true, ThinkTreeDef thinkTree = null, JobTag? tag = null, bool fromQueue = false, bool canReturnCurJobToPool = false)
+		public void StartJob(Job newJob, JobCondition lastJobEndCondition = JobCondition.None, object jobGiver = null, bool resumeCurJobAfterwards = false,
+			bool cancelBusyStances = true, object thinkTree = null, object tag = null, bool fromQueue = false, bool canReturnCurJobToPool = false)
 		{
 			if (curJob != null) EndCurrentJob(lastJobEndCondition == JobCondition.None ? JobCondition.InterruptForced : lastJobEndCondition, false);
 			if (newJob == null) return;
@@ -226,10 +226,6 @@ namespace Verse.AI
 		public void JobTrackerTick() => curDriver?.DriverTick();
 	}
 
-	public class ThinkNode { }
-	public class ThinkTreeDef : Def { }
-	public enum JobTag { Misc }
-
 	public class ReservationManager
 	{
 		class Reservation { public Pawn claimant; public Job job; public LocalTargetInfo target; }
@@ -252,30 +248,20 @@ namespace Verse.AI
 		}
 	}
 
-	public class PhysicalInteractionReservationManager
-	{
-		public Dictionary<LocalTargetInfo, Pawn> reserved = new Dictionary<LocalTargetInfo, Pawn>();
-		public void Reserve(Pawn claimant, Job job, LocalTargetInfo target) => reserved[target] = claimant;
-	}
-
-	public class PawnDestinationReservationManager
-	{
-		public Dictionary<Pawn, IntVec3> reserved = new Dictionary<Pawn, IntVec3>();
-		public void Reserve(Pawn p, Job job, IntVec3 loc) => reserved[p] = loc;
-	}
-
-	public class ReservationLayerDef : Def { }
+	/// <summary>Nothing in the stand-in competes for the things and cells that these two claim.</summary>
+	public class PhysicalInteractionReservationManager { public void Reserve(Pawn claimant, Job job, LocalTargetInfo target) { } }
+	public class PawnDestinationReservationManager { public void Reserve(Pawn p, Job job, IntVec3 loc) { } }
 
 	public static class ReservationUtility
 	{
-		public static bool Reserve(this Pawn p, LocalTargetInfo target, Job job, int maxPawns = 1, int stackCount = -1, ReservationLayerDef layer = null, bool errorOnFailed = true) =>
+		public static bool Reserve(this Pawn p, LocalTargetInfo target, Job job, int maxPawns = 1, int stackCount = -1, object layer = null, bool errorOnFailed = true) =>
 			p.Map.reservationManager.Reserve(p, job, target, errorOnFailed);
 
-		public static bool CanReserve(this Pawn p, LocalTargetInfo target, int maxPawns = 1, int stackCount = -1, ReservationLayerDef layer = null, bool ignoreOtherReservations = false) =>
+		public static bool CanReserve(this Pawn p, LocalTargetInfo target, int maxPawns = 1, int stackCount = -1, object layer = null, bool ignoreOtherReservations = false) =>
 			ignoreOtherReservations || p.Map.reservationManager.CanReserve(p, target);
 
 		public static bool CanReserveAndReach(this Pawn p, LocalTargetInfo target, PathEndMode peMode, Danger maxDanger, int maxPawns = 1, int stackCount = -1,
-			ReservationLayerDef layer = null, bool ignoreOtherReservations = false) => p.CanReserve(target, maxPawns, stackCount, layer, ignoreOtherReservations);
+			object layer = null, bool ignoreOtherReservations = false) => p.CanReserve(target, maxPawns, stackCount, layer, ignoreOtherReservations);
 	}
 
 	/// <summary>Arrives on the next tick: there are no paths in the stand-in.</summary>

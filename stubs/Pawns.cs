@@ -23,8 +23,8 @@ namespace Verse
 		{
 			jobs = new Pawn_JobTracker(this);
 			pather = new Pawn_PathFollower(this);
-			inventory = new Pawn_InventoryTracker { pawn = this };
-			carryTracker = new Pawn_CarryTracker { pawn = this };
+			inventory = new Pawn_InventoryTracker();
+			carryTracker = new Pawn_CarryTracker();
 			rotationTracker = new Pawn_RotationTracker { pawn = this };
 			health = new Pawn_HealthTracker(this);
 		}
@@ -40,25 +40,17 @@ namespace Verse
 		}
 	}
 
-	public class Pawn_InventoryTracker : IThingHolder
+	public class Pawn_InventoryTracker
 	{
-		public Pawn pawn;
-		public ThingOwner<Thing> innerContainer;
-		public Pawn_InventoryTracker() { innerContainer = new ThingOwner<Thing>(this); }
+		public ThingOwner<Thing> innerContainer = new ThingOwner<Thing>(null);
 		public bool Contains(Thing item) => innerContainer.Contains(item);
-		public ThingOwner GetDirectlyHeldThings() => innerContainer;
-		public void GetChildHolders(List<IThingHolder> outChildren) { }
 	}
 
-	public class Pawn_CarryTracker : IThingHolder
+	public class Pawn_CarryTracker
 	{
-		public Pawn pawn;
-		public ThingOwner<Thing> innerContainer;
-		public Pawn_CarryTracker() { innerContainer = new ThingOwner<Thing>(this, true); }
+		public ThingOwner<Thing> innerContainer = new ThingOwner<Thing>(null, true);
 		public Thing CarriedThing => innerContainer.InnerListForReading.FirstOrDefault();
 		public bool TryStartCarry(Thing item) => innerContainer.TryAdd(item);
-		public ThingOwner GetDirectlyHeldThings() => innerContainer;
-		public void GetChildHolders(List<IThingHolder> outChildren) { }
 	}
 
 	public class Pawn_RotationTracker
@@ -125,7 +117,6 @@ namespace Verse
 
 	public static class Log
 	{
-		public static void Message(string text) => Console.WriteLine(text);
 		public static void Warning(string text, bool ignoreStopLoggingLimit = false) => Console.WriteLine("Warning: " + text);
 		public static void Error(string text, bool ignoreStopLoggingLimit = false) => Console.WriteLine("Error: " + text);
 	}
@@ -242,8 +233,7 @@ namespace RimWorld
 		public JobDef jobDef;
 		public List<ThingDef> thingDefs = new List<ThingDef>();
 		JoyGiver worker;
-		public JoyGiver Worker => worker ?? (worker = Make());
-		JoyGiver Make() { var w = (JoyGiver)Activator.CreateInstance(giverClass, true); w.def = this; return w; }
+		public JoyGiver Worker { get { if (worker == null) { worker = (JoyGiver)Activator.CreateInstance(giverClass, true); worker.def = this; } return worker; } }
 	}
 
 	public abstract class JoyGiver
@@ -278,8 +268,7 @@ namespace RimWorld
 		public Type giverClass;
 		public WorkTypeDef workType;
 		WorkGiver worker;
-		public WorkGiver Worker => worker ?? (worker = Make());
-		WorkGiver Make() { var w = (WorkGiver)Activator.CreateInstance(giverClass, true); w.def = this; return w; }
+		public WorkGiver Worker { get { if (worker == null) { worker = (WorkGiver)Activator.CreateInstance(giverClass, true); worker.def = this; } return worker; } }
 	}
 
 	public abstract class WorkGiver { public WorkGiverDef def; }
@@ -287,7 +276,6 @@ namespace RimWorld
 	public abstract class WorkGiver_Scanner : WorkGiver
 	{
 		public virtual IEnumerable<Thing> PotentialWorkThingsGlobal(Pawn pawn) => null;
-		public virtual bool HasJobOnThing(Pawn pawn, Thing t, bool forced = false) => JobOnThing(pawn, t, forced) != null;
 		public virtual Job JobOnThing(Pawn pawn, Thing t, bool forced = false) => null;
 	}
 

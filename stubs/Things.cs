@@ -7,9 +7,9 @@ using RimWorld;
 
 namespace Verse
 {
-	public enum DestroyMode { Vanish, KillFinalize, Deconstruct }
+	public enum DestroyMode { Vanish, KillFinalize }
 	public enum WipeMode { Vanish, VanishOrMoveAside }
-	public enum ThingPlaceMode { Direct, Near }
+	public enum ThingPlaceMode { Near }
 	public enum LookMode { Value, Deep, Def }
 
 	public abstract class Gizmo { }
@@ -20,29 +20,24 @@ namespace Verse
 		public int stackCount = 1;
 		public ThingOwner holdingOwner;
 		public bool forbidden;
-		Map map;
-		IntVec3 position = IntVec3.Invalid;
-		Faction faction;
-		bool destroyed;
-
-		public Map Map => map;
-		public bool Spawned => map != null;
-		public bool Destroyed => destroyed;
-		public Faction Faction => faction;
+		public Map Map { get; private set; }
+		public bool Spawned => Map != null;
+		public bool Destroyed { get; private set; }
+		public Faction Faction { get; private set; }
 		public Rot4 Rotation { get; set; }
-		public virtual IntVec3 Position { get => position; set => position = value; }
-		public float AmbientTemperature => map?.mapTemperature.OutdoorTemp ?? 21f;
+		public IntVec3 Position { get; set; } = IntVec3.Invalid;
+		public float AmbientTemperature => Map?.mapTemperature.OutdoorTemp ?? 21f;
 
-		public void SetFaction(Faction newFaction) => faction = newFaction;
+		public void SetFaction(Faction newFaction) => Faction = newFaction;
 		public virtual void PostMake() { }
-		public virtual void SpawnSetup(Map map, bool respawningAfterLoad) { this.map = map; map.listerThings.AllThings.Add(this); }
-		public virtual void DeSpawn(DestroyMode mode = DestroyMode.Vanish) { map.listerThings.AllThings.Remove(this); map = null; }
+		public virtual void SpawnSetup(Map map, bool respawningAfterLoad) { Map = map; map.listerThings.AllThings.Add(this); }
+		public virtual void DeSpawn(DestroyMode mode = DestroyMode.Vanish) { Map.listerThings.AllThings.Remove(this); Map = null; }
 
 		public virtual void Destroy(DestroyMode mode = DestroyMode.Vanish)
 		{
 			if (Spawned) DeSpawn(mode);
 			holdingOwner?.Remove(this);
-			destroyed = true;
+			Destroyed = true;
 		}
 
 		public virtual void Tick() { }
@@ -54,7 +49,6 @@ namespace Verse
 		{
 			Scribe_Defs.Look(ref def, "def");
 			Scribe_Values.Look(ref stackCount, "stackCount", 1);
-			Scribe_Values.Look(ref forbidden, "forbidden");
 		}
 
 		/// <summary>Splits count off the stack; the whole stack leaves the map or its holder.</summary>
@@ -76,33 +70,28 @@ namespace Verse
 	public class ThingWithComps : Thing
 	{
 		public List<ThingComp> comps = new List<ThingComp>();
-
 		public T GetComp<T>() where T : ThingComp => comps.OfType<T>().FirstOrDefault();
 
-		public override void PostMake() { base.PostMake(); InitializeComps(); }
-
-		void InitializeComps()
+		public override void PostMake()
 		{
-			comps.Clear();
-			foreach (CompProperties props in def.comps)
+			comps = def.comps.Select(props =>
 			{
 				var comp = (ThingComp)Activator.CreateInstance(props.compClass);
 				comp.parent = this;
 				comp.props = props;
-				comps.Add(comp);
-			}
+				return comp;
+			}).ToList();
 		}
 
 		public override void ExposeData()
 		{
 			base.ExposeData();
-			if (Scribe.mode == LoadSaveMode.LoadingVars) InitializeComps();
+			if (Scribe.mode == LoadSaveMode.LoadingVars) PostMake();
 			comps.ForEach(c => c.PostExposeData());
 		}
 
-		public override void Tick() { comps.ForEach(c => c.CompTick()); }
-		public override void TickRare() { comps.ToList().ForEach(c => c.CompTickRare()); }
-		public void BroadcastCompSignal(string signal) { ReceiveCompSignal(signal); comps.ForEach(c => c.ReceiveCompSignal(signal)); }
+		public override void TickRare() => comps.ToList().ForEach(c => c.CompTickRare());
+		public void BroadcastCompSignal(string signal) => ReceiveCompSignal(signal);
 		protected virtual void ReceiveCompSignal(string signal) { }
 	}
 
@@ -112,10 +101,8 @@ namespace Verse
 	{
 		public ThingWithComps parent;
 		public CompProperties props;
-		public virtual void CompTick() { }
 		public virtual void CompTickRare() { }
 		public virtual void PostExposeData() { }
-		public virtual void ReceiveCompSignal(string signal) { }
 	}
 
 	public static class ThingCompUtility
@@ -136,7 +123,7 @@ namespace Verse
 
 	public static class GenSpawn
 	{
-		public static Thing Spawn(Thing newThing, IntVec3 loc, Map map, WipeMode wipeMode = WipeMode.Vanish) => Spawn(newThing, loc, map, Rot4.North, wipeMode);
+		public static Thing Spawn(Thing newThing, IntVec3 loc, Map map, WipeMode wipeMode = WipeMode.Vanish) => Spawn(newThing, loc, map, Rot4.North);
 
 		public static Thing Spawn(Thing newThing, IntVec3 loc, Map map, Rot4 rot, WipeMode wipeMode = WipeMode.Vanish, bool respawningAfterLoad = false)
 		{
@@ -144,19 +131,6 @@ namespace Verse
 			newThing.Rotation = rot;
 			newThing.SpawnSetup(map, respawningAfterLoad);
 			return newThing;
-		}
-	}
-
-	public static class GenPlace
-	{
-		/// <summary>Direct places on the cell; Near places on the nearest cell without an item.</summary>
-		public static bool TryPlaceThing(Thing thing, IntVec3 center, Map map, ThingPlaceMode mode)
-		{
-			IntVec3 cell = mode == ThingPlaceMode.Direct ? center : GenRadial.RadialCellsAround(center, 5f, true)
-				.FirstOrDefault(c => c.InBounds(map) && c.GetFirstItem(map) == null);
-			if (!cell.IsValid) return false;
-			GenSpawn.Spawn(thing, cell, map);
-			return true;
 		}
 	}
 
@@ -168,73 +142,57 @@ namespace Verse
 
 	public static class ThingOwnerUtility
 	{
-		public static void AppendThingHoldersFromThings(List<IThingHolder> outThingsHolders, IEnumerable<Thing> container)
-		{
+		public static void AppendThingHoldersFromThings(List<IThingHolder> outThingsHolders, IEnumerable<Thing> container) =>
 			outThingsHolders.AddRange(container.OfType<IThingHolder>());
-		}
 	}
 
+	/// <summary>Holds up to maxStacks stacks; a thing it takes leaves the map or its former holder.</summary>
 	public abstract class ThingOwner : IEnumerable<Thing>, IExposable
 	{
 		protected IThingHolder owner;
 		protected int maxStacks = 999999;
 		protected LookMode contentsLookMode = LookMode.Deep;
+		protected abstract IList Things { get; }
+		public int Count => Things.Count;
+		public bool Contains(Thing item) => Things.Contains(item);
+		public bool CanAcceptAnyOf(Thing item) => Count < maxStacks;
 
-		protected abstract IEnumerable<Thing> Things { get; }
-		protected abstract void AddItem(Thing item);
-		protected abstract bool RemoveItem(Thing item);
-		public int Count => Things.Count();
-
-		Thing Root => owner as Thing ?? (owner as Pawn_InventoryTracker)?.pawn ?? (owner as Pawn_CarryTracker)?.pawn;
-
-		public bool CanAcceptAnyOf(Thing item) => Count < maxStacks || Things.Any(t => t.def == item.def && t.stackCount < t.def.stackLimit);
-
-		/// <summary>Merges into stacks of the same def first; takes what is left while a stack is free.</summary>
-		public bool TryAdd(Thing item, bool canMergeWithExistingStacks = true)
+		public bool TryAdd(Thing item)
 		{
+			if (!CanAcceptAnyOf(item)) return false;
 			if (item.Spawned) item.DeSpawn();
 			item.holdingOwner?.Remove(item);
-			foreach (Thing t in Things.Where(t => canMergeWithExistingStacks && t.def == item.def).ToList())
-			{
-				int moved = Math.Min(item.stackCount, t.def.stackLimit - t.stackCount);
-				if (moved <= 0) continue;
-				t.stackCount += moved;
-				item.stackCount -= moved;
-				if (item.stackCount == 0) { item.Destroy(); return true; }
-			}
-			if (Count >= maxStacks) return false;
-			AddItem(item);
+			Things.Add(item);
 			item.holdingOwner = this;
 			return true;
 		}
 
 		public bool Remove(Thing item)
 		{
-			if (!RemoveItem(item)) return false;
+			if (!Contains(item)) return false;
+			Things.Remove(item);
 			item.holdingOwner = null;
 			return true;
 		}
 
 		public Thing Take(Thing thing, int count) => count >= thing.stackCount ? (Remove(thing) ? thing : null) : thing.SplitOff(count);
-		public Thing Take(Thing thing) => Take(thing, thing.stackCount);
 
-		public int TryTransferToContainer(Thing item, ThingOwner otherContainer, int count)
-		{
-			int taken = Math.Min(count, item.stackCount);
-			return otherContainer.TryAdd(Take(item, taken)) ? taken : 0;
-		}
+		public int TryTransferToContainer(Thing item, ThingOwner otherContainer, int count) =>
+			otherContainer.TryAdd(Take(item, Math.Min(count, item.stackCount))) ? count : 0;
 
 		public bool TryDrop(Thing thing, ThingPlaceMode mode, out Thing lastResultingThing) =>
-			TryDrop(thing, Root.Position, Root.Map, mode, out lastResultingThing);
+			TryDrop(thing, ((Thing)owner).Position, ((Thing)owner).Map, mode, out lastResultingThing);
 
+		/// <summary>Onto the nearest cell without an item.</summary>
 		public bool TryDrop(Thing thing, IntVec3 dropLoc, Map map, ThingPlaceMode mode, out Thing lastResultingThing)
 		{
-			lastResultingThing = Take(thing);
-			return GenPlace.TryPlaceThing(lastResultingThing, dropLoc, map, mode);
+			lastResultingThing = Take(thing, thing.stackCount);
+			IntVec3 cell = GenRadial.RadialCellsAround(dropLoc, 5f, true).FirstOrDefault(c => c.InBounds(map) && c.GetFirstItem(map) == null);
+			GenSpawn.Spawn(lastResultingThing, cell, map);
+			return true;
 		}
 
-		public bool TryDropAll(IntVec3 dropLoc, Map map, ThingPlaceMode mode) =>
-			Things.ToList().All(t => TryDrop(t, dropLoc, map, mode, out _));
+		public bool TryDropAll(IntVec3 dropLoc, Map map, ThingPlaceMode mode) => this.ToList().All(t => TryDrop(t, dropLoc, map, mode, out _));
 
 		public virtual void ExposeData()
 		{
@@ -242,15 +200,13 @@ namespace Verse
 			Scribe_Values.Look(ref contentsLookMode, "contentsLookMode", LookMode.Deep);
 		}
 
-		public bool Contains(Thing item) => Things.Contains(item);
-		public IEnumerator<Thing> GetEnumerator() => Things.GetEnumerator();
+		public IEnumerator<Thing> GetEnumerator() => Things.Cast<Thing>().GetEnumerator();
 		IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 	}
 
 	public class ThingOwner<T> : ThingOwner where T : Thing
 	{
 		List<T> innerList = new List<T>();
-
 		public ThingOwner(IThingHolder owner) { this.owner = owner; }
 		public ThingOwner(IThingHolder owner, bool oneStackOnly, LookMode contentsLookMode = LookMode.Deep) : this(owner)
 		{
@@ -259,15 +215,13 @@ namespace Verse
 		}
 
 		public List<T> InnerListForReading => innerList;
-		protected override IEnumerable<Thing> Things => innerList;
-		protected override void AddItem(Thing item) => innerList.Add((T)item);
-		protected override bool RemoveItem(Thing item) => item is T t && innerList.Remove(t);
+		protected override IList Things => innerList;
 
 		public override void ExposeData()
 		{
 			base.ExposeData();
 			Scribe_Collections.Look(ref innerList, "innerList", contentsLookMode);
-			if (Scribe.mode == LoadSaveMode.LoadingVars) innerList.ForEach(t => t.holdingOwner = this);
+			innerList.ForEach(t => t.holdingOwner = this);
 		}
 	}
 
@@ -275,7 +229,6 @@ namespace Verse
 	{
 		public List<ThingDef> thingDefs = new List<ThingDef>();
 		public bool Allows(Thing t) => thingDefs.Contains(t.def);
-		public void CopyAllowancesFrom(ThingFilter other) => thingDefs = other.thingDefs.ToList();
 	}
 
 	public interface IHaulDestination : IStoreSettingsParent
@@ -287,19 +240,15 @@ namespace Verse
 
 	public class HaulDestinationManager
 	{
-		List<IHaulDestination> destinations = new List<IHaulDestination>();
-		public IEnumerable<IHaulDestination> AllHaulDestinationsListInPriorityOrder =>
-			destinations.OrderByDescending(d => d.GetStoreSettings().Priority);
-		public void AddHaulDestination(IHaulDestination destination) => destinations.Add(destination);
-		public void RemoveHaulDestination(IHaulDestination destination) => destinations.Remove(destination);
+		public List<IHaulDestination> AllHaulDestinationsListInPriorityOrder = new List<IHaulDestination>();
+		public void AddHaulDestination(IHaulDestination destination) => AllHaulDestinationsListInPriorityOrder.Add(destination);
+		public void RemoveHaulDestination(IHaulDestination destination) => AllHaulDestinationsListInPriorityOrder.Remove(destination);
 	}
 }
 
 namespace RimWorld
 {
 	using Verse;
-
-	public enum StoragePriority { Unstored, Low, Normal, Preferred, Important, Critical }
 
 	public interface IStoreSettingsParent
 	{
@@ -312,30 +261,13 @@ namespace RimWorld
 	{
 		public IStoreSettingsParent owner;
 		public ThingFilter filter = new ThingFilter();
-		public StoragePriority priority = StoragePriority.Normal;
-		public StoragePriority Priority => priority;
-
 		public StorageSettings() { }
 		public StorageSettings(IStoreSettingsParent owner) { this.owner = owner; }
 
 		/// <summary>Its own filter must allow the thing, and so must the parent's settings, which bound it.</summary>
-		public bool AllowedToAccept(Thing t)
-		{
-			StorageSettings parent = owner?.GetParentStoreSettings();
-			return filter.Allows(t) && (parent == null || parent.AllowedToAccept(t));
-		}
-
-		public void CopyFrom(StorageSettings other)
-		{
-			priority = other.priority;
-			filter.CopyAllowancesFrom(other.filter);
-		}
-
-		public void ExposeData()
-		{
-			Scribe_Values.Look(ref priority, "priority", StoragePriority.Normal);
-			Scribe_Collections.Look(ref filter.thingDefs, "thingDefs", LookMode.Def);
-		}
+		public bool AllowedToAccept(Thing t) => filter.Allows(t) && owner?.GetParentStoreSettings()?.AllowedToAccept(t) != false;
+		public void CopyFrom(StorageSettings other) => filter.thingDefs = other.filter.thingDefs.ToList();
+		public void ExposeData() => Scribe_Collections.Look(ref filter.thingDefs, "thingDefs", LookMode.Def);
 	}
 
 	public class CompProperties_Rottable : CompProperties { public CompProperties_Rottable() { compClass = typeof(CompRottable); } }
@@ -343,29 +275,28 @@ namespace RimWorld
 	public class CompRottable : ThingComp
 	{
 		public float RotProgress { get; set; }
-		public override void CompTickRare() { RotProgress += GenTicks.TickRareInterval * GenTemperature.RotRateAtTemperature(parent.AmbientTemperature); }
-		public override void PostExposeData() { float rot = RotProgress; Scribe_Values.Look(ref rot, "rotProg"); RotProgress = rot; }
+		public override void CompTickRare() => RotProgress += GenTicks.TickRareInterval * GenTemperature.RotRateAtTemperature(parent.AmbientTemperature);
 	}
 
 	public class CompProperties_TemperatureRuinable : CompProperties
 	{
-		public float minSafeTemperature, maxSafeTemperature = 100f, progressPerDegreePerTick = 1E-05f;
+		public float minSafeTemperature, maxSafeTemperature, progressPerDegreePerTick = 1E-05f;
 		public CompProperties_TemperatureRuinable() { compClass = typeof(CompTemperatureRuinable); }
 	}
 
 	/// <summary>Ruin grows with the degrees outside the safe range; when complete it signals "RuinedByTemperature".</summary>
 	public class CompTemperatureRuinable : ThingComp
 	{
-		protected float ruinedPercent;
+		float ruinedPercent;
 		public CompProperties_TemperatureRuinable Props => (CompProperties_TemperatureRuinable)props;
 		public bool Ruined => ruinedPercent >= 1f;
 		public void Reset() => ruinedPercent = 0f;
 
 		public override void CompTickRare()
 		{
-			if (Ruined) return;
 			float t = parent.AmbientTemperature;
-			float degrees = t > Props.maxSafeTemperature ? t - Props.maxSafeTemperature : t < Props.minSafeTemperature ? Props.minSafeTemperature - t : 0f;
+			float degrees = Math.Max(0f, Math.Max(t - Props.maxSafeTemperature, Props.minSafeTemperature - t));
+			if (Ruined || degrees == 0f) return;
 			ruinedPercent += degrees * Props.progressPerDegreePerTick * GenTicks.TickRareInterval;
 			if (Ruined) parent.BroadcastCompSignal("RuinedByTemperature");
 		}

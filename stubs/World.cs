@@ -21,7 +21,6 @@ namespace Verse
 		public bool Equals(IntVec3 o) => x == o.x && y == o.y && z == o.z;
 		public override bool Equals(object o) => o is IntVec3 v && Equals(v);
 		public override int GetHashCode() => (x * 397 + y) * 397 + z;
-		public override string ToString() => "(" + x + ", " + y + ", " + z + ")";
 	}
 
 	public struct Rot4
@@ -34,12 +33,7 @@ namespace Verse
 		public static Rot4 FromIntVec3(IntVec3 offset) => new Rot4(offset.x > 0 ? 1 : offset.x < 0 ? 3 : offset.z < 0 ? 2 : 0);
 	}
 
-	public struct TargetInfo
-	{
-		public IntVec3 cell;
-		public Map map;
-		public TargetInfo(IntVec3 cell, Map map, bool allowNullMap = false) { this.cell = cell; this.map = map; }
-	}
+	public struct TargetInfo { public TargetInfo(IntVec3 cell, Map map, bool allowNullMap = false) { } }
 
 	public struct LocalTargetInfo
 	{
@@ -49,7 +43,6 @@ namespace Verse
 		public LocalTargetInfo(IntVec3 cell) { thingInt = null; cellInt = cell; }
 		public static LocalTargetInfo Invalid => new LocalTargetInfo(IntVec3.Invalid);
 		public Thing Thing => thingInt;
-		public bool HasThing => thingInt != null;
 		public IntVec3 Cell => thingInt?.Position ?? cellInt;
 		public bool IsValid => thingInt != null || cellInt.IsValid;
 		public static implicit operator LocalTargetInfo(Thing t) => new LocalTargetInfo(t);
@@ -57,7 +50,7 @@ namespace Verse
 		public bool Equals(LocalTargetInfo o) => thingInt == o.thingInt && cellInt == o.cellInt;
 	}
 
-	public enum Danger { None, Some, Deadly }
+	public enum Danger { None, Deadly }
 
 	public class Map
 	{
@@ -166,7 +159,6 @@ namespace Verse
 	public static class Find
 	{
 		public static List<Map> Maps => Current.Game.Maps;
-		public static Map CurrentMap => Maps.FirstOrDefault();
 		public static TickManager TickManager => Current.Game.tickManager;
 		public static Storyteller Storyteller => Current.Game.storyteller;
 	}
