@@ -112,10 +112,11 @@ namespace MedTimes.Tests
 			Assert.Equal(press.Progress, loadedPress.Progress);
 
 			var shelf = Spawn<Building_ContainerShelf>("MedTimes_ContainerShelf", 5, 5);
-			for (int i = 0; i < 20; i++) shelf.GetDirectlyHeldThings().TryAdd(Make("MedTimes_Book"));
-			var loadedShelf = SaveAndLoad(shelf);
-			Assert.Equal(20, loadedShelf.GetDirectlyHeldThings().Count);
-			Assert.False(loadedShelf.Accepts(Make("MedTimes_Book")));
+			for (int i = 0; i < 19; i++) shelf.GetDirectlyHeldThings().TryAdd(Make("MedTimes_Book"));
+			ThingOwner loadedShelf = SaveAndLoad(shelf).GetDirectlyHeldThings();
+			Assert.Equal(19, loadedShelf.Count);
+			Assert.True(loadedShelf.TryAdd(Make("MedTimes_Note")));
+			Assert.False(loadedShelf.TryAdd(Make("MedTimes_Note")));
 
 			var trap = Spawn<Building_TrapRearmable>("MedTimes_RearmableTrap", 10, 2);
 			trap.Spring(pawn);
