@@ -7,35 +7,27 @@ using RimWorld;
 namespace Verse.AI
 {
 	public enum TargetIndex { None, A, B, C }
-	public enum JobCondition { None, Ongoing, Succeeded, Incompletable, InterruptForced, Errored }
-	public enum ToilCompleteMode { Undefined, Instant, PatherArrival, Delay, FinishedBusy, Never }
+	public enum JobCondition { None, Ongoing, Succeeded, Incompletable, InterruptForced }
+	public enum ToilCompleteMode { Instant, PatherArrival, Delay, Never }
 	public enum PathEndMode { None, OnCell, Touch, ClosestTouch, InteractionCell }
 
 	public class Job
 	{
 		public JobDef def;
-		public LocalTargetInfo targetA, targetB, targetC;
 		public int count = -1, startTick = -1;
 		public bool ignoreJoyTimeAssignment;
+		readonly LocalTargetInfo[] targets;
 
-		public Job(JobDef def) : this(def, LocalTargetInfo.Invalid) { }
-		public Job(JobDef def, LocalTargetInfo targetA) : this(def, targetA, LocalTargetInfo.Invalid) { }
-		public Job(JobDef def, LocalTargetInfo targetA, LocalTargetInfo targetB)
+		public Job(JobDef def, LocalTargetInfo targetA, LocalTargetInfo targetB = default(LocalTargetInfo))
 		{
 			this.def = def;
-			this.targetA = targetA;
-			this.targetB = targetB;
-			targetC = LocalTargetInfo.Invalid;
+			targets = new[] { LocalTargetInfo.Invalid, targetA, targetB, LocalTargetInfo.Invalid };
 		}
 
-		public LocalTargetInfo GetTarget(TargetIndex ind) => ind == TargetIndex.A ? targetA : ind == TargetIndex.B ? targetB : ind == TargetIndex.C ? targetC : LocalTargetInfo.Invalid;
-
-		public void SetTarget(TargetIndex ind, LocalTargetInfo target)
-		{
-			if (ind == TargetIndex.A) targetA = target;
-			else if (ind == TargetIndex.B) targetB = target;
-			else if (ind == TargetIndex.C) targetC = target;
-		}
+		public LocalTargetInfo targetA { get => targets[1]; set => targets[1] = value; }
+		public LocalTargetInfo targetB => targets[2];
+		public LocalTargetInfo GetTarget(TargetIndex ind) => targets[(int)ind];
+		public void SetTarget(TargetIndex ind, LocalTargetInfo target) => targets[(int)ind] = target;
 
 		public JobDriver MakeDriver(Pawn driverPawn)
 		{

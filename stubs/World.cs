@@ -39,14 +39,13 @@ namespace Verse
 	{
 		Thing thingInt;
 		IntVec3 cellInt;
-		public LocalTargetInfo(Thing thing) { thingInt = thing; cellInt = IntVec3.Invalid; }
-		public LocalTargetInfo(IntVec3 cell) { thingInt = null; cellInt = cell; }
-		public static LocalTargetInfo Invalid => new LocalTargetInfo(IntVec3.Invalid);
+		bool hasCell;
+		public static LocalTargetInfo Invalid => default(LocalTargetInfo);
 		public Thing Thing => thingInt;
-		public IntVec3 Cell => thingInt?.Position ?? cellInt;
-		public bool IsValid => thingInt != null || cellInt.IsValid;
-		public static implicit operator LocalTargetInfo(Thing t) => new LocalTargetInfo(t);
-		public static implicit operator LocalTargetInfo(IntVec3 c) => new LocalTargetInfo(c);
+		public IntVec3 Cell => thingInt?.Position ?? (hasCell ? cellInt : IntVec3.Invalid);
+		public bool IsValid => thingInt != null || hasCell;
+		public static implicit operator LocalTargetInfo(Thing t) => new LocalTargetInfo { thingInt = t };
+		public static implicit operator LocalTargetInfo(IntVec3 c) => new LocalTargetInfo { cellInt = c, hasCell = c.IsValid };
 		public bool Equals(LocalTargetInfo o) => thingInt == o.thingInt && cellInt == o.cellInt;
 	}
 
