@@ -42,7 +42,6 @@ namespace Verse
 		public Traversability passability;
 		public SurfaceType surfaceType;
 		public List<StatModifier> statBases = new List<StatModifier>();
-		public int stackLimit = 1;
 		public T GetCompProperties<T>() where T : CompProperties => comps.OfType<T>().FirstOrDefault();
 	}
 
