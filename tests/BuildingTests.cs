@@ -124,10 +124,7 @@ namespace MedTimes.Tests
 
 			var quarry = Spawn<ThingWithComps>("MedTimes_Quarry", 14, 2);
 			for (int i = 0; i < 600; i++) quarry.GetComp<CompQuarryWorker>().MineWorkDone(pawn);
-			var loadedQuarry = SaveAndLoad(quarry);
-			GenSpawn.Spawn(loadedQuarry, new IntVec3(12, 0, 2), map);
-			for (int i = 0; i < 400; i++) loadedQuarry.GetComp<CompQuarryWorker>().MineWorkDone(pawn);
-			Assert.False(loadedQuarry.GetComp<CompQuarryWorker>().CanMineNow());
+			Assert.Equal(600f, Field(SaveAndLoad(quarry).GetComp<CompQuarryWorker>(), "workDone"));
 
 			pawn.inventory.innerContainer.TryAdd(Make("MedTimes_Note", 2));
 			pawn.jobs.StartJob(Give("MedTimes_ReadNote"));
