@@ -69,10 +69,9 @@ namespace Verse.AI
 		public Pawn pawn;
 		public Job job;
 		public int startTick = -1;
-		public bool ended;
+		bool ended;
 		List<Toil> toils = new List<Toil>();
 		List<Func<JobCondition>> globalFailConditions = new List<Func<JobCondition>>();
-		List<Action> globalFinishActions = new List<Action>();
 		int curToilIndex = -1, nextToilIndex = -1, ticksLeftThisToil, toilStarts;
 		bool curToilFinished;
 
@@ -87,14 +86,11 @@ namespace Verse.AI
 
 		public virtual void ExposeData()
 		{
-			Scribe_Values.Look(ref curToilIndex, "curToilIndex", -1);
-			Scribe_Values.Look(ref ticksLeftThisToil, "ticksLeftThisToil");
 			Scribe_Values.Look(ref startTick, "startTick", -1);
 		}
 
 		public Pawn GetActor() => pawn;
 		public void AddEndCondition(Func<JobCondition> newEndCondition) => globalFailConditions.Add(newEndCondition);
-		public void AddFinishAction(Action newAct) => globalFinishActions.Add(newAct);
 
 		public void SetupToils()
 		{
@@ -166,12 +162,11 @@ namespace Verse.AI
 			if (!Stopped) pawn.jobs.EndCurrentJob(condition);
 		}
 
-		public void Cleanup(JobCondition condition)
+		public void Cleanup()
 		{
 			if (ended) return;
 			ended = true;
 			FinishCurToil();
-			globalFinishActions.ForEach(a => a());
 			pawn.Map?.reservationManager.ReleaseClaimedBy(pawn, job);
 		}
 	}
@@ -207,7 +202,7 @@ namespace Verse.AI
 		{
 			JobDriver driver = curDriver;
 			if (driver == null) return;
-			driver.Cleanup(condition);
+			driver.Cleanup();
 			if (curDriver == driver)
 			{
 				curDriver = null;
