@@ -61,7 +61,7 @@ static class Program
 	{
 		pawn.needs.joy.CurLevel = 0.2f;
 		Run(DefDatabase<JoyGiverDef>.GetNamed("MedTimes_Read" + name).Worker.TryGiveJob(pawn));
-		Console.WriteLine($"Read{name}: joy 0.20 -> {pawn.needs.joy.CurLevel:F2}, xp {string.Join(", ", pawn.skills.skills.Select(s => $"{s.def} {s.xpSinceLastLevel:F0}"))}, "
+		Console.WriteLine($"Read{name}: joy 0.20 -> {pawn.needs.joy.CurLevel:F2}, xp: {string.Join(", ", pawn.skills.skills.Select(s => $"{s.def} {s.xpSinceLastLevel:F0}").DefaultIfEmpty("none"))}, "
 			+ $"back in the shelf: {shelf.GetDirectlyHeldThings().Where(t => t.def.defName == "MedTimes_" + name).Sum(t => t.stackCount)} of 5 notes or 1 book");
 	}
 
@@ -76,6 +76,7 @@ static class Program
 		hediffs.Add(HediffMaker.MakeHediff(HediffDefOf.SurgicalCut, pawn));
 		hediffs.Add(HediffMaker.MakeHediff(DefDatabase<HediffDef>.GetNamed("MissingBodyPart"), pawn, new BodyPartRecord { def = new BodyPartDef() }));
 		Find.Storyteller.firedIncidents.Clear();
+		Rand.Seed = 18; // its first rolls are under 0.2, so each idol's chances come up
 		Run(DefDatabase<JoyGiverDef>.GetNamed("MedTimes_View" + idol).Worker.TryGiveJob(pawn));
 		Console.WriteLine($"View{idol}: memory age {memories[0].age} of {memories[0].def.DurationTicks}; hediffs {string.Join(", ", hediffs.Select(h => $"{h.def} {h.Severity:F1}"))}; "
 			+ $"melee xp {pawn.skills.GetSkill(SkillDefOf.Melee).xpSinceLastLevel:F0}; incident fired: {Find.Storyteller.firedIncidents.FirstOrDefault()?.def.defName ?? "none"}");
