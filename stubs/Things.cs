@@ -177,8 +177,11 @@ namespace Verse
 
 		public Thing Take(Thing thing, int count) => count >= thing.stackCount ? (Remove(thing) ? thing : null) : thing.SplitOff(count);
 
-		public int TryTransferToContainer(Thing item, ThingOwner otherContainer, int count) =>
-			otherContainer.TryAdd(Take(item, Math.Min(count, item.stackCount))) ? count : 0;
+		public int TryTransferToContainer(Thing item, ThingOwner otherContainer, int count)
+		{
+			Thing taken = Take(item, Math.Min(count, item.stackCount));
+			return otherContainer.TryAdd(taken) ? taken.stackCount : 0;
+		}
 
 		public bool TryDrop(Thing thing, ThingPlaceMode mode, out Thing lastResultingThing) =>
 			TryDrop(thing, ((Thing)owner).Position, ((Thing)owner).Map, mode, out lastResultingThing);

@@ -125,12 +125,11 @@ namespace Verse.AI
 
 	public enum TraverseMode { ByPawn, PassDoors, NoPassClosedDoors }
 
+	/// <summary>Every cell can be reached in the stand-in, so the parameters are not kept.</summary>
 	public struct TraverseParms
 	{
-		public Pawn pawn;
-		public Danger maxDanger;
 		public static TraverseParms For(Pawn pawn, Danger maxDanger = Danger.Deadly, TraverseMode mode = TraverseMode.ByPawn, bool canBash = false) =>
-			new TraverseParms { pawn = pawn, maxDanger = maxDanger };
+			new TraverseParms();
 	}
 
 	public static class HaulAIUtility
