@@ -114,6 +114,7 @@ namespace MedTimes
 						// If the pawn cannot carry it, the taken stack is dropped at the pawn's
 						// feet so it is not lost outside any container.
 						GenSpawn.Spawn(takenItem, pawn.Position, pawn.Map, WipeMode.VanishOrMoveAside);
+						return;
 					}
 					// The shelf reservation is released once the item is out, so other pawns can
 					// use the shelf during the long read.
@@ -256,8 +257,12 @@ namespace MedTimes
 				haulJobToil.initAction = delegate
 				{
 					Job haulJob = HaulAIUtility.HaulToStorageJob(pawn, ReadItem);
-					// Ends this job as succeeded and replaces it with the haul job.
-					pawn.jobs.StartJob(haulJob, JobCondition.Succeeded, null, false, true, null, null, false, false);
+					// Ends this job as succeeded and replaces it with the haul job; with no storage
+					// for the item, this job just ends here.
+					if (haulJob != null)
+					{
+						pawn.jobs.StartJob(haulJob, JobCondition.Succeeded, null, false, true, null, null, false, false);
+					}
 				};
 				haulJobToil.defaultCompleteMode = ToilCompleteMode.Instant;
 				yield return haulJobToil;
@@ -296,11 +301,17 @@ namespace MedTimes
 				pawn.skills.GetSkill(curJob.def.joySkill).Learn(curJob.def.joyXpPerTick, false);
 			}
 			// Once the schedule stops allowing joy, reading is interrupted and the item is hauled
-			// to storage.
+			// to storage, where there is storage for it.
 			if (!curJob.ignoreJoyTimeAssignment && !pawn.GetTimeAssignment().allowJoy)
 			{
 				Job haulJob = HaulAIUtility.HaulToStorageJob(pawn, ReadItem);
+				if (haulJob == null)
+				{
+					pawn.jobs.EndCurrentJob(JobCondition.InterruptForced, true, true);
+					return;
+				}
 				pawn.jobs.StartJob(haulJob, JobCondition.InterruptForced, null, false, true, null, null, false, false);
+				return;
 			}
 			if (pawn.needs.joy.CurLevel > 0.9999f)
 			{

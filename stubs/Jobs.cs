@@ -184,7 +184,6 @@ namespace Verse.AI
 			bool cancelBusyStances = true, object thinkTree = null, object tag = null, bool fromQueue = false, bool canReturnCurJobToPool = false)
 		{
 			if (curJob != null) EndCurrentJob(lastJobEndCondition == JobCondition.None ? JobCondition.InterruptForced : lastJobEndCondition, false);
-			if (newJob == null) return;
 			curJob = newJob;
 			newJob.startTick = Find.TickManager.TicksGame;
 			curDriver = newJob.MakeDriver(pawn);

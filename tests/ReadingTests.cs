@@ -96,13 +96,14 @@ namespace MedTimes.Tests
 			Assert.Null(DefDatabase<JoyGiverDef>.GetNamed("MedTimes_ReadBook").Worker.TryGiveJobInGatheringArea(pawn, pawn.Position));
 		}
 
-		[Fact]
-		public void ScheduleWithoutJoyInterruptsAndStoresTheBook()
+		[Theory, InlineData(0.2f), InlineData(1f)]
+		public void ScheduleWithoutJoyInterruptsAndStoresTheBook(float joy)
 		{
 			Thing book = Make("MedTimes_Book");
 			shelf.GetDirectlyHeldThings().TryAdd(book);
 			pawn.jobs.StartJob(Give("MedTimes_ReadBook"));
 			Ticks(100);
+			pawn.needs.joy.CurLevel = joy;
 			for (int hour = 0; hour < 24; hour++) pawn.timetable.SetAssignment(hour, TimeAssignmentDefOf.Work);
 			Ticks(30000, () => pawn.CurJob == null);
 			Assert.True(Find.TickManager.TicksGame < 200);
@@ -120,6 +121,15 @@ namespace MedTimes.Tests
 			Assert.True(book.Spawned);
 			Assert.Equal(book.Position, pawn.Position);
 			Assert.True(pawn.needs.joy.CurLevel > 0.2f);
+		}
+
+		[Theory, InlineData(false), InlineData(true)]
+		public void ReadEndsWithoutAHaulWhenNoStorageTakesTheBook(bool scheduleEndsJoy)
+		{
+			Spawn<Thing>("MedTimes_Book", 3, 3);
+			shelf.Destroy();
+			for (int hour = 0; scheduleEndsJoy && hour < 24; hour++) pawn.timetable.SetAssignment(hour, TimeAssignmentDefOf.Work);
+			Run(Give("MedTimes_ReadBook"));
 		}
 	}
 }
