@@ -29,7 +29,7 @@ namespace MedTimes
 
         public const float MinIdealTemperature = 15f;
 
-        private float ProgressPerTickAtCurrentTemp => 2.3809523E-06f * CurrentTempProgressSpeedFactor;
+        private float ProgressPerTickAtCurrentTemp => ProgressPerTick * CurrentTempProgressSpeedFactor;
 
         /// <summary>
         /// The speed factor never drops below 0.1, so the division is safe. For example, progress
@@ -64,7 +64,7 @@ namespace MedTimes
                 {
                     return 0;
                 }
-                return 40 - milkCount;
+                return MaxCapacity - milkCount;
             }
         }
 
@@ -82,9 +82,9 @@ namespace MedTimes
                 {
                     return 0.1f;
                 }
-                if (ambientTemperature < 15f)
+                if (ambientTemperature < MinIdealTemperature)
                 {
-                    return GenMath.LerpDouble(compProperties_TemperatureRuinable.minSafeTemperature, 15f, 0.1f, 1f, ambientTemperature);
+                    return GenMath.LerpDouble(compProperties_TemperatureRuinable.minSafeTemperature, MinIdealTemperature, 0.1f, 1f, ambientTemperature);
                 }
                 return 1f;
             }
@@ -104,7 +104,7 @@ namespace MedTimes
             {
                 // TickRare runs every 250 ticks, so it adds 250 ticks of progress at once, capped
                 // at 1.
-                Progress = Mathf.Min(Progress + 250f * ProgressPerTickAtCurrentTemp, 1f);
+                Progress = Mathf.Min(Progress + GenTicks.TickRareInterval * ProgressPerTickAtCurrentTemp, 1f);
             }
         }
 
@@ -117,13 +117,13 @@ namespace MedTimes
                 Log.Warning("Tried to add milk to a full cheese press. Colonists should take the cheese first.");
                 return;
             }
-            int num = Mathf.Min(count, 40 - milkCount);
-            if (num > 0)
+            int milkToAdd = Mathf.Min(count, MaxCapacity - milkCount);
+            if (milkToAdd > 0)
             {
                 // New milk counts as zero progress and dilutes the batch. For example, 20 milk at
                 // 0.5 plus 20 fresh gives 0.25.
-                Progress = GenMath.WeightedAverage(0f, num, Progress, milkCount);
-                milkCount += num;
+                Progress = GenMath.WeightedAverage(0f, milkToAdd, Progress, milkCount);
+                milkCount += milkToAdd;
             }
         }
 
@@ -143,11 +143,11 @@ namespace MedTimes
 
         public void AddMilk(Thing milk)
         {
-            int num = Mathf.Min(milk.stackCount, 40 - milkCount);
-            if (num > 0)
+            int milkToAdd = Mathf.Min(milk.stackCount, MaxCapacity - milkCount);
+            if (milkToAdd > 0)
             {
-                AddMilk(num);
-                milk.SplitOff(num).Destroy();
+                AddMilk(milkToAdd);
+                milk.SplitOff(milkToAdd).Destroy();
             }
         }
 
@@ -166,11 +166,11 @@ namespace MedTimes
             {
                 if (Coagulated)
                 {
-                    stringBuilder.AppendLine(ResourceBank.Strings.ContainsCheese.Translate(milkCount, 40));
+                    stringBuilder.AppendLine(ResourceBank.Strings.ContainsCheese.Translate(milkCount, MaxCapacity));
                 }
                 else
                 {
-                    stringBuilder.AppendLine(ResourceBank.Strings.ContainsMilk.Translate(milkCount, 40));
+                    stringBuilder.AppendLine(ResourceBank.Strings.ContainsMilk.Translate(milkCount, MaxCapacity));
                 }
             }
             if (!Empty)
