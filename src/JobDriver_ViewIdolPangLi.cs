@@ -15,8 +15,7 @@ namespace MedTimes
             base.DoFinishAction();
             foreach (var hediff in pawn.health.hediffSet.hediffs)
             {
-                Hediff_Injury injury;
-                if ((injury = hediff as Hediff_Injury) != null)
+                if (hediff is Hediff_Injury)
                 {
                     // Injuries of 0.3 or less are left as they are; larger ones heal by a third of
                     // their severity, at least 0.3.

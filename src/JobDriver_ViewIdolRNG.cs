@@ -20,8 +20,8 @@ namespace MedTimes
                 {
                     // Range's upper bound is exclusive, so any index from 0 to Count - 1 can be
                     // chosen.
-                    int num = Rand.Range(0, allowedIncidents.Count());
-                    Find.Storyteller.TryFire(allowedIncidents.ElementAt(num));
+                    int index = Rand.Range(0, allowedIncidents.Count());
+                    Find.Storyteller.TryFire(allowedIncidents.ElementAt(index));
                 }
             }
             else

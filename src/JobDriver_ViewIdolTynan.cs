@@ -13,14 +13,12 @@ namespace MedTimes
         protected override void DoFinishAction()
         {
             base.DoFinishAction();
-            float num = Rand.Value;
-            if (num < 0.2)
+            if (Rand.Value < 0.2)
             {
                 Hediff_MissingPart hediff_MissingPart = null;
                 foreach (Hediff current in pawn.health.hediffSet.hediffs)
                 {
-                    Hediff_Injury hediff_Injury;
-                    if ((hediff_Injury = (current as Hediff_Injury)) != null)
+                    if (current is Hediff_Injury)
                     {
                         // Injuries heal by up to 0.3 severity; smaller ones heal fully.
                         if (current.Severity <= 0.3f)
@@ -37,7 +35,7 @@ namespace MedTimes
                         // Only the first missing part found is kept.
                         if (current is Hediff_MissingPart && hediff_MissingPart == null)
                         {
-                            hediff_MissingPart = (current as Hediff_MissingPart);
+                            hediff_MissingPart = current as Hediff_MissingPart;
 
                         }
                     }
@@ -46,33 +44,33 @@ namespace MedTimes
                 {
                     return;
                 }
-                var g = false;
+                var foundParent = false;
                 // Climbs up through missing parents until none remains, since a part cannot come
                 // back while its parent is missing; e.g. a lost hand under a lost arm turns into
                 // the arm.
                 do
                 {
-                    g = false;
+                    foundParent = false;
                     for (int i = 0; i < pawn.health.hediffSet.hediffs.Count; i++)
                     {
-                        Hediff_MissingPart Hediff_MissingPart2 = (pawn.health.hediffSet.hediffs[i] as Hediff_MissingPart);
-                        if (Hediff_MissingPart2 != null && Hediff_MissingPart2.Part == hediff_MissingPart.Part.parent)
+                        Hediff_MissingPart parentMissingPart = pawn.health.hediffSet.hediffs[i] as Hediff_MissingPart;
+                        if (parentMissingPart != null && parentMissingPart.Part == hediff_MissingPart.Part.parent)
                         {
-                            hediff_MissingPart = Hediff_MissingPart2;
-                            g = true;
+                            hediff_MissingPart = parentMissingPart;
+                            foundParent = true;
                         }
                     }
                 }
-                while (g == true);
+                while (foundParent);
                 // Removed straight from the list, with no health recalculation.
                 pawn.health.hediffSet.hediffs.Remove(hediff_MissingPart);
-                Hediff_Injury hediff_Injury2 = (Hediff_Injury)HediffMaker.MakeHediff(HediffDefOf.SurgicalCut, pawn);
-                hediff_Injury2.Part = hediff_MissingPart.Part;
-                hediff_Injury2.source = ArtThing.def;
+                Hediff_Injury cut = (Hediff_Injury)HediffMaker.MakeHediff(HediffDefOf.SurgicalCut, pawn);
+                cut.Part = hediff_MissingPart.Part;
+                cut.source = ArtThing.def;
                 // The regrown part comes back as a surgical cut one point below its max health, so
                 // it survives and then heals.
-                hediff_Injury2.Severity = hediff_MissingPart.Part.def.GetMaxHealth(pawn) - 1f;
-                pawn.health.hediffSet.AddDirect(hediff_Injury2);
+                cut.Severity = hediff_MissingPart.Part.def.GetMaxHealth(pawn) - 1f;
+                pawn.health.hediffSet.AddDirect(cut);
             }
         }
     }
