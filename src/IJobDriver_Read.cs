@@ -71,18 +71,16 @@ namespace MedTimes
 
 		public override bool TryMakePreToilReservations(bool errorOnFailed)
 		{
-			Pawn actor = pawn;
-			Job curJob = job;
 			// When reading from a shelf, only the shelf is reserved; the item inside it is not
 			// spawned and cannot be reserved on its own.
 			if (ReadSource != null)
 			{
-				if (!actor.Reserve(ReadSource, curJob, 1, -1, null, errorOnFailed))
+				if (!pawn.Reserve(ReadSource, job, 1, -1, null, errorOnFailed))
 				{
 					return false;
 				}
 			}
-			else if (!actor.Reserve(ReadItem, curJob, 1, curJob.count, null, errorOnFailed))
+			else if (!pawn.Reserve(ReadItem, job, 1, job.count, null, errorOnFailed))
 			{
 				return false;
 			}

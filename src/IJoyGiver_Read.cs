@@ -19,7 +19,7 @@ namespace MedTimes
 			GetInnerContainerSearchSet(pawn, tmpCandidates);
 			if (tmpCandidates.Count > 0)
 			{
-				if (((IEnumerable<Thing>)tmpCandidates).TryRandomElementByWeight((Thing thing) => BookUtilites.GetReadSourceWeight(thing, pawn), out Thing reader))
+				if (tmpCandidates.TryRandomElementByWeight((Thing thing) => BookUtilites.GetReadSourceWeight(thing, pawn), out Thing reader))
 				{
 					return reader;
 				}
@@ -36,9 +36,9 @@ namespace MedTimes
 		protected virtual float ReadSourcePriority(Pawn pawn, Thing readSource)
 		{
 			float valueBySkill = 0;
-			if (readSource is Building_ContainerShelf beReadShelf)
+			if (readSource is Building_ContainerShelf shelf)
 			{
-				foreach (Thing book in beReadShelf.GetDirectlyHeldThings())
+				foreach (Thing book in shelf.GetDirectlyHeldThings())
 				{
 					if (def.thingDefs.Contains(book.def))
 					{
@@ -61,10 +61,9 @@ namespace MedTimes
 			PathEndMode peMode = PathEndMode.OnCell;
 			TraverseParms traverseParams = TraverseParms.For(pawn);
 			Predicate<Thing> validator = (Thing thing) => thing.Spawned && !ForbidUtility.IsForbidden(thing, pawn);
-			Thing result = GenClosest.ClosestThing_Global_Reachable(position, map, searchSet, peMode, traverseParams, 9999f, validator,
+			return GenClosest.ClosestThing_Global_Reachable(position, map, searchSet, peMode, traverseParams, 9999f, validator,
 				// value determining priority 
 				(Thing thing) => ReadSourcePriority(pawn, thing));
-			return result;
 		}
 	}
 
@@ -91,8 +90,7 @@ namespace MedTimes
 				return null;
 			}
 
-			Job job = CreateReadJob(desiredReadSource, pawn);
-			return job;
+			return CreateReadJob(desiredReadSource, pawn);
 		}
 
 		/// <summary>
@@ -157,8 +155,7 @@ namespace MedTimes
 			PathEndMode peMode = PathEndMode.OnCell;
 			TraverseParms traverseParams = TraverseParms.For(pawn);
 			Predicate<Thing> validator = (Thing thing) => thing.Spawned && !ForbidUtility.IsForbidden(thing, pawn);
-			Thing result = GenClosest.ClosestThing_Global_Reachable(position, map, searchSet, peMode, traverseParams, 9999f, validator);
-			return result;
+			return GenClosest.ClosestThing_Global_Reachable(position, map, searchSet, peMode, traverseParams, 9999f, validator);
 		}
 
 		protected abstract Job CreateReadJob(Thing book, Pawn pawn);

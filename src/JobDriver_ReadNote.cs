@@ -48,9 +48,9 @@ namespace MedTimes
             read.initAction = delegate
             {
                 SoundStarter.PlayOneShot(ResourceBank.SoundDefOf.BookPageFlips, new TargetInfo(pawn.Position, pawn.Map, false));
-                if (pawn.CurJob.GetTarget(TargetIndex.C).IsValid)
+                if (pawn.CurJob.GetTarget(ReadSurfaceIndex).IsValid)
                 {
-                    pawn.rotationTracker.FaceCell(pawn.CurJob.GetTarget(TargetIndex.C).Cell);
+                    pawn.rotationTracker.FaceCell(pawn.CurJob.GetTarget(ReadSurfaceIndex).Cell);
                 }
             };
             read.tickAction = delegate
@@ -70,15 +70,15 @@ namespace MedTimes
                     LastExaustTick = Find.TickManager.TicksGame;
                     if(Rand.Value < ResourceBank.Numbers.ChanceToDestroyScroll)
                     {
-                        Thing uses = job.GetTarget(ReadItemIndex).Thing;
+                        Thing note = job.GetTarget(ReadItemIndex).Thing;
                         // The last note in a stack is destroyed and the job ended at once; a larger
                         // stack just loses one.
-                        if (uses.stackCount == 1)
+                        if (note.stackCount == 1)
                         {
-                            uses.Destroy();
+                            note.Destroy();
                             pawn.jobs.EndCurrentJob(JobCondition.InterruptForced);
                         }
-                        else uses.stackCount--;
+                        else note.stackCount--;
                     }
                 }
             });

@@ -26,9 +26,9 @@ namespace MedTimes
             read.handlingFacing = true;
             read.initAction = delegate
             {
-                if (pawn.CurJob.GetTarget(TargetIndex.C).IsValid)
+                if (pawn.CurJob.GetTarget(ReadSurfaceIndex).IsValid)
                 {
-                    pawn.rotationTracker.FaceCell(pawn.CurJob.GetTarget(TargetIndex.C).Cell);
+                    pawn.rotationTracker.FaceCell(pawn.CurJob.GetTarget(ReadSurfaceIndex).Cell);
                 }
                 SoundStarter.PlayOneShot(ResourceBank.SoundDefOf.BookPageFlips, new TargetInfo(pawn.Position, pawn.Map, false));
             };

@@ -16,20 +16,20 @@ namespace MedTimes
                 return null;
             }
             Job job = null;
-            Building_ContainerShelf val = readSource as Building_ContainerShelf;
-            if (val != null)
+            Building_ContainerShelf shelf = readSource as Building_ContainerShelf;
+            if (shelf != null)
             {
-                ThingOwner directlyHeldThings = val.GetDirectlyHeldThings();
+                ThingOwner directlyHeldThings = shelf.GetDirectlyHeldThings();
                 // Candidates are only held things whose def appears in def.thingDefs, and each has
                 // an equal chance.
-                Thing val2 = directlyHeldThings.Where((Thing t) => def.thingDefs.Contains(t.def)).RandomElement();
-                job = new Job(jobDef, val, val2);
+                Thing book = directlyHeldThings.Where((Thing t) => def.thingDefs.Contains(t.def)).RandomElement();
+                job = new Job(jobDef, shelf, book);
             }
             else
             {
                 // Loose book: there is no shelf, so target A is null and the book itself is target
                 // B.
-                job = new Job(jobDef, (Thing)null, readSource);
+                job = new Job(jobDef, null, readSource);
             }
             job.count = 1;
             return job;

@@ -16,7 +16,7 @@ namespace MedTimes
 			else
 			{
 				Job job = null;
-				if (readSource is Building_ContainerShelf scrollShelf) // scrollSource
+				if (readSource is Building_ContainerShelf scrollShelf)
 				{
 					ThingOwner things = scrollShelf.GetDirectlyHeldThings();
 					// One readable type is picked at random; the shelf has at least one, since

@@ -16,18 +16,18 @@ namespace MedTimes
                 return null;
             }
             Job job = null;
-            Building_ContainerShelf val = readSource as Building_ContainerShelf;
-            if (val != null)
+            Building_ContainerShelf shelf = readSource as Building_ContainerShelf;
+            if (shelf != null)
             {
-                ThingOwner directlyHeldThings = val.GetDirectlyHeldThings();
+                ThingOwner directlyHeldThings = shelf.GetDirectlyHeldThings();
                 // Unlike plain books, the pick is weighted by BookUtilites.GetReadSourceWeight for
                 // this pawn, so higher-weighted books come up more often.
-                Thing val2 = directlyHeldThings.Where((Thing t) => def.thingDefs.Contains(t.def)).RandomElementByWeight((Thing thing) => BookUtilites.GetReadSourceWeight(thing, pawn));
-                job = new Job(jobDef, val, val2);
+                Thing book = directlyHeldThings.Where((Thing t) => def.thingDefs.Contains(t.def)).RandomElementByWeight((Thing thing) => BookUtilites.GetReadSourceWeight(thing, pawn));
+                job = new Job(jobDef, shelf, book);
             }
             else
             {
-                job = new Job(jobDef, (Thing)null, readSource);
+                job = new Job(jobDef, null, readSource);
             }
             // Limits the job to a single book.
             job.count = 1;
