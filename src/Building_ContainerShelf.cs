@@ -88,7 +88,7 @@ namespace MedTimes
 
         public ThingOwner GetDirectlyHeldThings()
         {
-            return (ThingOwner)innerContainer;
+            return innerContainer;
         }
 
         public StorageSettings GetParentStoreSettings()

@@ -35,8 +35,8 @@ namespace MedTimes
             {
                 Pawn actor = work.actor;
                 Building building = (Building)actor.CurJob.targetA.Thing;
-                CompQuarryWorker CompQuarryWorker = building.GetComp<CompQuarryWorker>();
-                CompQuarryWorker.MineWorkDone(actor);
+                CompQuarryWorker quarryWorker = building.GetComp<CompQuarryWorker>();
+                quarryWorker.MineWorkDone(actor);
                 // Small mining xp on every tick of work.
                 actor.skills.Learn(SkillDefOf.Mining, 0.065f);
             };
