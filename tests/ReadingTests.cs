@@ -128,7 +128,7 @@ namespace MedTimes.Tests
 		{
 			Spawn<Thing>("MedTimes_Book", 3, 3);
 			shelf.Destroy();
-			for (int hour = 0; scheduleEndsJoy && hour < 24; hour++) pawn.timetable.SetAssignment(hour, TimeAssignmentDefOf.Work);
+			if (scheduleEndsJoy) for (int hour = 0; hour < 24; hour++) pawn.timetable.SetAssignment(hour, TimeAssignmentDefOf.Work);
 			Run(Give("MedTimes_ReadBook"));
 		}
 	}
